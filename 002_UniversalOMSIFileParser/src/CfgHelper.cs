@@ -384,7 +384,9 @@ public class CfgHelper<T>
             foreach (ConstructorInfo constructorInfoCheck in constructors)
             {
                 CfgUseConstructorOnlyForVersion? useConstructorOnlyForVersion = constructorInfoCheck.GetCustomAttribute<CfgUseConstructorOnlyForVersion>();
-                if (useConstructorOnlyForVersion == null || (useConstructorOnlyForVersion != null && useConstructorOnlyForVersion.Version == this._version))
+                CfgUseConstructorOnlyFor? useConstructorOnlyFor = constructorInfoCheck.GetCustomAttribute<CfgUseConstructorOnlyFor>();
+                if ((useConstructorOnlyForVersion == null || (useConstructorOnlyForVersion != null && useConstructorOnlyForVersion.Version == this._version))
+                    && (useConstructorOnlyFor == null || useConstructorOnlyFor.Keywords.Contains(keywordName)))
                 {
                     constructor = constructorInfoCheck;
                     break;
@@ -465,13 +467,13 @@ public class CfgHelper<T>
                 // set in the config file. Rather only one index with its full definition
                 // comes after the other. This means that the parser needs to search for
                 // the right animation channel to work with.
-                if (dictionaryReference.ContainsKey(keywordName))
+                if (dictionaryReference.ContainsKey(GetFieldName(field)))
                 {
-                    dictionaryReference[keywordName] = keyValue;
+                    dictionaryReference[GetFieldName(field)] = keyValue;
                 }
                 else
                 {
-                    dictionaryReference.Add(keywordName, keyValue);
+                    dictionaryReference.Add(GetFieldName(field), keyValue);
                 }
             }
         }
@@ -555,7 +557,9 @@ public class CfgHelper<T>
         foreach (FieldInfo fieldInfo in type.GetFields())
         {
             CfgOverwriteName? cfgOverwriteName = fieldInfo.GetCustomAttribute<CfgOverwriteName>();
-            if ((cfgOverwriteName != null && cfgOverwriteName.Name == keyword) || fieldInfo.Name == keyword)
+            CfgLegacyVersions? cfgLegacyVersions = fieldInfo.GetCustomAttribute<CfgLegacyVersions>();
+            if ((cfgOverwriteName != null && cfgOverwriteName.Name == keyword) || fieldInfo.Name == keyword
+                || (cfgLegacyVersions != null && cfgLegacyVersions.Keywords.Contains(keyword)))
             {
                 field = fieldInfo;
                 return true;
@@ -617,7 +621,7 @@ public class CfgHelper<T>
                     int dicKeyIndex = 0;
                     foreach (object key in dictinaryInput.Keys)
                     {
-                        if (key == dicKey)
+                        if (key.Equals(dicKey))
                         {
                             break;
                         }
@@ -728,7 +732,7 @@ public class CfgHelper<T>
                     streamWriter.WriteLine(fieldValue);
                     writtenSomething = true;
                 }
-                else if (fieldInfo.FieldType == typeof(float))
+                else if (isDeepInstance && useAlsoForKeywords != null && !useAlsoForKeywords.Contains(fieldName))
                 {
                     streamWriter.WriteLine(((float)fieldValue).ToString(floatNumberFormatInfo));
                     writtenSomething = true;
@@ -755,7 +759,7 @@ public class CfgHelper<T>
                     if (_buildInTypes.Contains(fieldInfo.FieldType))
                     {
                         streamWriter.WriteLine($"[{fieldName}]");
-                        streamWriter.WriteLine(fieldInfo.GetValue(deepinstance));
+                        streamWriter.WriteLine(fieldValue is float value ? value.ToString(floatNumberFormatInfo) : fieldValue);
                         streamWriter.WriteLine();
                     }
                     // E.g. animation channels
