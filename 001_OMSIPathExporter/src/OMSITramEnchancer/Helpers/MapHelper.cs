@@ -15,7 +15,7 @@ namespace OMSITramEnchancer.Helpers
         public static bool TryGetSelectedFileObject(OmsiHook.OmsiHook instance, [MaybeNullWhen(false)] out OmsiFileObject selectedFileObject)
         {
             selectedFileObject = instance.Globals.ProgamManager.SelObjPri;
-            return !selectedFileObject.Equals(null);
+            return selectedFileObject != null;
         }
 
         /// <summary>
@@ -27,7 +27,7 @@ namespace OMSITramEnchancer.Helpers
         public static bool TryGetSelectedFileSpline(OmsiHook.OmsiHook instance, [MaybeNullWhen(false)] out OmsiFileSpline selectedFileSpline)
         {
             selectedFileSpline = instance.Globals.ProgamManager.SelSplPri;
-            return !selectedFileSpline.Equals(null);
+            return selectedFileSpline != null;
         }
 
         /// <summary>
