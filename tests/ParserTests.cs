@@ -1,4 +1,5 @@
 using UniversalOMSIFileParser;
+using UniversalOMSIFileParser.Example;
 
 namespace Tests;
 
@@ -226,5 +227,20 @@ public class ParserTests : IDisposable
         Assert.Equal((0.5f, -2f), (read.seat!.x, read.seat.y));
         Channel channel = Assert.Single(read.channels.Values);
         Assert.Equal((1, "first", 2.5f), (channel.id, channel.name, channel.speed));
+    }
+
+    [Fact]
+    public void Example_PrintsTheConfigAndWritesItBack()
+    {
+        string input = Write("bus.cfg", "[friendlyname]", "Example bus", "[mass]", "11500.5", "[hasGuy]",
+            "[groups]", "1", "Buses", "[animations]", "door_front", "[animations]", "door_rear");
+        string output = Path.Combine(_directory, "written.cfg");
+
+        Assert.Equal(0, Program.Main([input, output]));
+
+        BusConfig written = new CfgHelper<BusConfig>(output).Parse()!;
+        Assert.Equal(("Example bus", 11500.5f, true), (written.friendlyName, written.mass, written.hasGuy));
+        Assert.Equal(["Buses"], written.groups);
+        Assert.Equal(["door_front", "door_rear"], written.animations);
     }
 }
