@@ -467,13 +467,14 @@ public class CfgHelper<T>
                 // set in the config file. Rather only one index with its full definition
                 // comes after the other. This means that the parser needs to search for
                 // the right animation channel to work with.
-                if (dictionaryReference.ContainsKey(GetFieldName(field)))
+                string referenceName = GetFieldName(field);
+                if (dictionaryReference.ContainsKey(referenceName))
                 {
-                    dictionaryReference[GetFieldName(field)] = keyValue;
+                    dictionaryReference[referenceName] = keyValue;
                 }
                 else
                 {
-                    dictionaryReference.Add(GetFieldName(field), keyValue);
+                    dictionaryReference.Add(referenceName, keyValue);
                 }
             }
         }
