@@ -75,6 +75,9 @@ public class MapHelperTests
         Assert.False(MapHelper.TryFindPathSegment(_omsi, new OmsiPathID { kachel = 2, path = 0 }, out OmsiPathSegment? pastLastTile));
         Assert.Null(pastLastTile);
         Assert.False(MapHelper.TryFindPathSegment(_omsi, new OmsiPathID { kachel = 1, path = 1 }, out _));
+        Assert.False(MapHelper.TryFindPathSegment(_omsi, new OmsiComplMapObjInst { Kachel = 0, MyPathGroup = -1 }, 0, out OmsiPathSegment? noGroup));
+        Assert.Null(noGroup);
+        Assert.False(MapHelper.TryFindPathSegment(_omsi, new OmsiComplMapObjInst { Kachel = 0, MyPathGroup = 0 }, 2, out _));
         Assert.False(MapHelper.TryFindPathID(_omsi, 99, out _));
         Assert.False(MapHelper.TryFindPathSegments(_omsi, 99, out OmsiPathSegment[] segments));
         Assert.Empty(segments);

@@ -163,15 +163,20 @@ namespace OMSITramEnchancer.Helpers
         /// <param name="objectInstance">The <see cref="OmsiComplMapObjInst"/> whose path is to be followed.</param>
         /// <param name="idx">The index in the instance's <see cref="OmsiPathGroup"/> to use.</param>
         /// <param name="pathSegment">The resulting <see cref="OmsiPathSegment"/>, if found; otherwise, null.</param>
-        /// <returns><code>true</code> as long as <paramref name="objectInstance"/> has a valid <see cref="OmsiPathGroup"/>; otherwise, <code>false</code>.</returns>
+        /// <returns><code>true</code> if <paramref name="objectInstance"/> has a valid <see cref="OmsiPathGroup"/> holding <paramref name="idx"/> and that path's segment exists; otherwise, <code>false</code>.</returns>
         public static bool TryFindPathSegment(OmsiHook.OmsiHook instance, OmsiComplMapObjInst objectInstance, uint idx, [MaybeNullWhen(false)] out OmsiPathSegment pathSegment)
         {
+            pathSegment = null;
+            if (!TryFindPathIds(instance, objectInstance, out OmsiPathID[] paths) || idx >= paths.Length)
+            {
+                return false;
+            }
+
             // Resolves in two hops: the object's tile and path group give the idx-th OmsiPathID,
             // and that ID names its own tile, which can differ from the object's tile, and a
             // segment index within it.
             OmsiPathID pathID = instance.Globals.Map.Kacheln[objectInstance.Kachel].PathGroups[objectInstance.MyPathGroup].Paths[(int)idx];
-            pathSegment = instance.Globals.Map.Kacheln[pathID.kachel].PathSegments[pathID.path];
-            return true;
+            return TryFindPathSegment(instance, pathID, out pathSegment);
         }
 
         /// <summary>
