@@ -1,3 +1,4 @@
+using System.Globalization;
 using UniversalOMSIFileParser;
 using UniversalOMSIFileParser.Example;
 
@@ -44,6 +45,9 @@ public class SavedConfig
     public bool hasGuy;
     public bool isHidden;
     public List<string> groups = [];
+    public List<float> gears = [];
+    [CfgUseEndKeyword]
+    public List<int> axles = [];
     [CfgEachKeywordList]
     public List<string> animations = [];
     [CfgDoNotSerialize]
@@ -205,11 +209,22 @@ public class ParserTests : IDisposable
         string path = Path.Combine(_directory, "saved.cfg");
         SavedConfig saved = new()
         {
-            friendlyName = "Test bus", mass = 1.5f, hasGuy = true, groups = ["Buses", "Test"], animations = ["door", "wiper"],
+            friendlyName = "Test bus", mass = 1.5f, hasGuy = true, groups = ["Buses", "Test"], gears = [0.5f, 2.25f], axles = [1, 2], animations = ["door", "wiper"],
             note = "not written", seat = new Seat(0.5f, -2), channels = { [1] = new Channel(1, "first") { speed = 2.5f } },
         };
 
-        Assert.True(new CfgHelper<SavedConfig>(path, saved).TrySerialize());
+        // Floats are written with a dot even where the culture's decimal separator is a comma.
+        CultureInfo culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("") { NumberFormat = { NumberDecimalSeparator = "," } };
+        try
+        {
+            Assert.True(new CfgHelper<SavedConfig>(path, saved).TrySerialize());
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
+
         string text = File.ReadAllText(path);
         Assert.DoesNotContain("[seats]", text);
         Assert.DoesNotContain("[isHidden]", text);
@@ -223,6 +238,8 @@ public class ParserTests : IDisposable
         Assert.True(read.hasGuy);
         Assert.False(read.isHidden);
         Assert.Equal(["Buses", "Test"], read.groups);
+        Assert.Equal([0.5f, 2.25f], read.gears);
+        Assert.Equal([1, 2], read.axles);
         Assert.Equal(["door", "wiper"], read.animations);
         Assert.Equal((0.5f, -2f), (read.seat!.x, read.seat.y));
         Channel channel = Assert.Single(read.channels.Values);

@@ -767,15 +767,26 @@ public class CfgHelper<T>
                     else if (_buildInListTypes.Contains(fieldInfo.FieldType) && !IsEachKeywordList(fieldInfo))
                     {
                         IList list = (IList)fieldValue;
+                        bool useEndKeyword = fieldInfo.GetCustomAttribute<CfgUseEndKeyword>() != null;
                         // The count line comes first, matching the counted-list format the parser
-                        // reads back. An empty list writes no keyword, only an empty line.
+                        // reads back; a CfgUseEndKeyword list ends with [end] instead. An empty
+                        // list writes no keyword, only an empty line.
                         if (list.Count > 0)
                         {
                             streamWriter.WriteLine($"[{fieldName}]");
-                            streamWriter.WriteLine(list.Count);
+                            if (!useEndKeyword)
+                            {
+                                streamWriter.WriteLine(list.Count);
+                            }
+
                             for (int index = 0; index < list.Count; index++)
                             {
-                                streamWriter.WriteLine(list[index]);
+                                streamWriter.WriteLine(list[index] is float value ? value.ToString(floatNumberFormatInfo) : list[index]);
+                            }
+
+                            if (useEndKeyword)
+                            {
+                                streamWriter.WriteLine("[end]");
                             }
                         }
 
@@ -790,7 +801,7 @@ public class CfgHelper<T>
                             // Repeats the keyword for every item, the format read by
                             // CfgEachKeywordList fields.
                             streamWriter.WriteLine($"[{fieldName}]");
-                            streamWriter.WriteLine(list[index]);
+                            streamWriter.WriteLine(list[index] is float value ? value.ToString(floatNumberFormatInfo) : list[index]);
                             streamWriter.WriteLine();
                         }
                     }
