@@ -159,10 +159,11 @@ public class CfgHelper<T>
             field.SetValue(subInstance, Activator.CreateInstance(field.FieldType));
             Type innerType = field.FieldType.GetGenericArguments()[0];
 
+            // IsEndOfFile is checked before each line is read, so the last line of the file is
+            // parsed into the list too.
+            bool lineRead = !IsEndOfFile();
             string currentLine = GetNextLine();
-            // IsEndOfFile is checked after a line has been read, so the last line of the file is
-            // never parsed into the list.
-            while (!IsEndOfFile() && currentLine != "[end]")
+            while (lineRead && currentLine != "[end]")
             {
                 if (TryParse(currentLine, innerType, out object result))
                 {
@@ -173,6 +174,7 @@ public class CfgHelper<T>
                     LogError("Could not parse string. Invalid data type");
                 }
 
+                lineRead = !IsEndOfFile();
                 currentLine = GetNextLine();
             }
         }
