@@ -175,7 +175,7 @@ namespace OMSITramEnchancer.Helpers
             // Resolves in two hops: the object's tile and path group give the idx-th OmsiPathID,
             // and that ID names its own tile, which can differ from the object's tile, and a
             // segment index within it.
-            OmsiPathID pathID = instance.Globals.Map.Kacheln[objectInstance.Kachel].PathGroups[objectInstance.MyPathGroup].Paths[(int)idx];
+            OmsiPathID pathID = paths[idx];
             return TryFindPathSegment(instance, pathID, out pathSegment);
         }
 
