@@ -730,14 +730,9 @@ public class CfgHelper<T>
                 // Inside nested objects, fields that are not also keywords are written as bare
                 // lines in declaration order. They must line up with the constructor parameters
                 // the parser reads back.
-                if (isDeepInstance && useAlsoForKeywords != null && !useAlsoForKeywords.Contains(fieldName) && fieldInfo.FieldType != typeof(float))
+                if (isDeepInstance && useAlsoForKeywords != null && !useAlsoForKeywords.Contains(fieldName))
                 {
-                    streamWriter.WriteLine(fieldValue);
-                    writtenSomething = true;
-                }
-                else if (isDeepInstance && useAlsoForKeywords != null && !useAlsoForKeywords.Contains(fieldName))
-                {
-                    streamWriter.WriteLine(((float)fieldValue).ToString(floatNumberFormatInfo));
+                    streamWriter.WriteLine(FormatValue(fieldValue));
                     writtenSomething = true;
                 }
                 else if (fieldInfo.FieldType == typeof(bool))
@@ -762,7 +757,7 @@ public class CfgHelper<T>
                     if (_buildInTypes.Contains(fieldInfo.FieldType))
                     {
                         streamWriter.WriteLine($"[{fieldName}]");
-                        streamWriter.WriteLine(fieldValue is float value ? value.ToString(floatNumberFormatInfo) : fieldValue);
+                        streamWriter.WriteLine(FormatValue(fieldValue));
                         streamWriter.WriteLine();
                     }
                     // E.g. animation channels
@@ -783,7 +778,7 @@ public class CfgHelper<T>
 
                             for (int index = 0; index < list.Count; index++)
                             {
-                                streamWriter.WriteLine(list[index] is float value ? value.ToString(floatNumberFormatInfo) : list[index]);
+                                streamWriter.WriteLine(FormatValue(list[index]));
                             }
 
                             if (useEndKeyword)
@@ -803,7 +798,7 @@ public class CfgHelper<T>
                             // Repeats the keyword for every item, the format read by
                             // CfgEachKeywordList fields.
                             streamWriter.WriteLine($"[{fieldName}]");
-                            streamWriter.WriteLine(list[index] is float value ? value.ToString(floatNumberFormatInfo) : list[index]);
+                            streamWriter.WriteLine(FormatValue(list[index]));
                             streamWriter.WriteLine();
                         }
                     }
@@ -851,6 +846,13 @@ public class CfgHelper<T>
         }
 
         return output;
+    }
+
+    // Floats are written with a dot, the only decimal separator TryParse reads; other values as
+    // they are.
+    private static object FormatValue(object value)
+    {
+        return value is float floatValue ? floatValue.ToString(floatNumberFormatInfo) : value;
     }
 
     private bool IsEachKeywordList(FieldInfo fieldInfo)
