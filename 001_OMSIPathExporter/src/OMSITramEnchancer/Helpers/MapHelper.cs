@@ -77,12 +77,11 @@ namespace OMSITramEnchancer.Helpers
                 segments.AddRange(kachel.PathSegments.Where(p => p.Parent_IDCode == idCode));
             }
 
-            var foundSegments = segments;
             int i = 0;
             // The array is sized to the match count, so no matches give an empty array and a false
             // result.
-            pathSegments = new OmsiPathSegment[foundSegments.Count];
-            foreach (var segment in foundSegments)
+            pathSegments = new OmsiPathSegment[segments.Count];
+            foreach (var segment in segments)
             {
                 pathSegments[i] = segment;
                 i++;
