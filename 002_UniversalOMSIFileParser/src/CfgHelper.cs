@@ -550,10 +550,10 @@ public class CfgHelper<T>
     }
 
     // Recurrent method to check if there is a certain class field that matches a given keyword
-    private bool TryGetField(string keyword, out FieldInfo? field, out object? subType, Type type, object? instance)
+    private bool TryGetField(string keyword, out FieldInfo? field, out object? subInstance, Type type, object? instance)
     {
-        // When nothing deeper matches, subType stays the instance passed in.
-        subType = instance;
+        // When nothing deeper matches, subInstance stays the instance passed in.
+        subInstance = instance;
 
         // Direct matches are tried field by field in declaration order. A field's CfgUseAlsoFor
         // keywords are checked before the following fields are seen.
@@ -589,31 +589,31 @@ public class CfgHelper<T>
                         return false;
                     }
 
-                    if (TryGetField(keyword, out FieldInfo? innerField, out object? innerSubType, fieldInfo.FieldType.GetGenericArguments()[0], instanceOfInterface))
+                    if (TryGetField(keyword, out FieldInfo? innerField, out object? innerSubInstance, fieldInfo.FieldType.GetGenericArguments()[0], instanceOfInterface))
                     {
                         field = innerField;
-                        subType = innerSubType;
+                        subInstance = innerSubInstance;
                         return true;
                     }
                 }
                 else if (fieldInfo.FieldType.GetInterface("IDictionary") is not null)
                 {
-                    string path = string.Empty;
+                    string referenceName = string.Empty;
                     CfgOverwriteName? cfgOverwriteToCheck = fieldInfo.GetCustomAttribute<CfgOverwriteName>();
                     if (cfgOverwriteToCheck != null)
                     {
-                        path = cfgOverwriteToCheck.Name;
+                        referenceName = cfgOverwriteToCheck.Name;
                     }
                     else
                     {
-                        path = fieldInfo.Name;
+                        referenceName = fieldInfo.Name;
                     }
 
-                    if (!dictionaryReference.TryGetValue(path, out object? dicKey))
+                    if (!dictionaryReference.TryGetValue(referenceName, out object? dicKey))
                     {
                         LogError("Could not set reference to an instance. Last instance not found in dictionary");
                         field = null;
-                        subType = null;
+                        subInstance = null;
                         return false;
                     }
 
@@ -652,10 +652,10 @@ public class CfgHelper<T>
                     }
                     else
                     {
-                        if (TryGetField(keyword, out FieldInfo? innerField, out object? innerSubType, fieldInfo.FieldType.GetGenericArguments()[1], lastModel))
+                        if (TryGetField(keyword, out FieldInfo? innerField, out object? innerSubInstance, fieldInfo.FieldType.GetGenericArguments()[1], lastModel))
                         {
                             field = innerField;
-                            subType = innerSubType;
+                            subInstance = innerSubInstance;
                             return true;
                         }
                     }
@@ -665,10 +665,10 @@ public class CfgHelper<T>
                     // Nested objects are searched inside their current value. A null value leads
                     // the match to return a null owner, and the caller skips the section.
                     var value = fieldInfo.GetValue(instance);
-                    if (TryGetField(keyword, out FieldInfo? innerField, out object? innerSubType, fieldInfo.FieldType, value))
+                    if (TryGetField(keyword, out FieldInfo? innerField, out object? innerSubInstance, fieldInfo.FieldType, value))
                     {
                         field = innerField;
-                        subType = innerSubType;
+                        subInstance = innerSubInstance;
                         return true;
                     }
                 }
