@@ -347,8 +347,8 @@ public class CfgHelper<T>
             object inputInstance = field.GetValue(subInstance);
             // The version is passed down so that constructor selection in the dependent file uses
             // the same version.
-            object _childCfgReader = Activator.CreateInstance(cfgHelper, [newPath, inputInstance, this._version]);
-            var result = _childCfgReader.GetType().GetMethod("Parse").Invoke(_childCfgReader, null);
+            object childCfgReader = Activator.CreateInstance(cfgHelper, [newPath, inputInstance, this._version]);
+            var result = childCfgReader.GetType().GetMethod("Parse").Invoke(childCfgReader, null);
             field.SetValue(subInstance, Convert.ChangeType(result, field.FieldType));
         }
         else
