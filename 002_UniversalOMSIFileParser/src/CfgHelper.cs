@@ -598,16 +598,7 @@ public class CfgHelper<T>
                 }
                 else if (fieldInfo.FieldType.GetInterface("IDictionary") is not null)
                 {
-                    string referenceName = string.Empty;
-                    CfgOverwriteName? cfgOverwriteToCheck = fieldInfo.GetCustomAttribute<CfgOverwriteName>();
-                    if (cfgOverwriteToCheck != null)
-                    {
-                        referenceName = cfgOverwriteToCheck.Name;
-                    }
-                    else
-                    {
-                        referenceName = fieldInfo.Name;
-                    }
+                    string referenceName = GetFieldName(fieldInfo);
 
                     if (!dictionaryReference.TryGetValue(referenceName, out object? dicKey))
                     {
